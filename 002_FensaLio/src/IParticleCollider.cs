@@ -1,0 +1,10 @@
+namespace FensaLio
+{
+    /// <summary>
+    /// Called for each particle every frame after the affectors.
+    /// </summary>
+    public interface IParticleCollider
+    {
+        void Collide(Particle particle);
+    }
+}
