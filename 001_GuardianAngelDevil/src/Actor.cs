@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FensaLio;
@@ -182,7 +181,7 @@ namespace GuardianAngelDevil
             m_hitReactionEmitter.AddAffector(new GravityParticleAffector(new Vector2(0, 1), 100));
             //collider
             m_hitReactionEmitter.AddCollider(new PlanarParticleCollider(
-                -24, PlanarParticleCollider.PlaneType.Y, PlanarParticleCollider.ComparisonType.LessThan));
+                -24, PlanarParticleCollider.PlaneType.Y, PlanarParticleCollider.ComparisonType.Lesser));
             Entity.AttachEmitter(m_hitReactionEmitter);
 
             // Unlike the hit emitter, an earlier weapon emitter is not removed before a new one is
@@ -386,7 +385,7 @@ namespace GuardianAngelDevil
                     if (distanceBetween.Length() > 2)
                     {
                         //or if no path to him, remove him and repeat
-                        bool canPath = Entity.CanPathNextTo(m_lastAttacked.Entity.TileLocation, ref path, WalkSpeed);
+                        bool canPath = Entity.CanPathNextTo(m_lastAttacked.Entity.TileLocation, out path, WalkSpeed);
                         if (!canPath)
                         {
                             enemies.Remove(m_lastAttacked);

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using FensaLio;
 using System;
@@ -38,7 +37,7 @@ namespace GuardianAngelDevil
         /// </summary>
         public CombatantFactory(string actorDefinitionsXML)
         {
-            using (FileStream stream = new FileStream(ResourcePath + "\\" + actorDefinitionsXML, FileMode.Open))
+            using (FileStream stream = new FileStream(ResourcePath + "/" + actorDefinitionsXML, FileMode.Open))
             {
                 using (XmlReader reader = XmlReader.Create(stream))
                 {
@@ -92,7 +91,7 @@ namespace GuardianAngelDevil
             m_combatantBlueprints.TryGetValue(name, out actorBP);
             if (actorBP != null)
             {
-                Actor actor = new Actor(actorBP.Name, actorBP.Faction, new Sprite(ResourcePath + "\\", actorBP.SpriteFile));
+                Actor actor = new Actor(actorBP.Name, actorBP.Faction, new Sprite(ResourcePath + "/", actorBP.SpriteFile));
                 actor.WalkSpeed = actorBP.WalkSpeed;
                 
                 //stats

@@ -36,7 +36,7 @@ namespace GuardianAngelDevil
 			//////////////////////
 			// Load equipment
 			//////////////////////
-			m_equipmentManager = new EquipmentManager(content.RootDirectory + @"\Items.xml");
+			m_equipmentManager = new EquipmentManager(content.RootDirectory + "/Items.xml");
 
 			//////////////////////
 			// Combatants
@@ -65,7 +65,7 @@ namespace GuardianAngelDevil
 
 			// The particle tile set has to be loaded here because the emitter set up near the end
 			// looks it up by the name "Particles".
-			TileSetManager.GetSingleton().LoadTileSet( "Particles", content.RootDirectory + @"\", "Particles.xml" );
+			TileSetManager.GetSingleton().LoadTileSet( "Particles", content.RootDirectory + "/", "Particles.xml" );
 
 			//////////////////////
 			// GUI
@@ -73,7 +73,7 @@ namespace GuardianAngelDevil
 			m_guiSystem = new GUISystem( graphicsDevice );
 			// The "UIElements" name is looked up again whenever the cursor switches between
 			// "Arrow" and "GlowArrow".
-			TileSet guiTiles = TileSetManager.GetSingleton().LoadTileSet( "UIElements", content.RootDirectory + @"\", "UIElements.xml" );
+			TileSet guiTiles = TileSetManager.GetSingleton().LoadTileSet( "UIElements", content.RootDirectory + "/", "UIElements.xml" );
 			m_guiSystem.DefaultCursor = guiTiles.getTile( "Arrow" );
 			m_guiSystem.OnMouseLeftClick += new GUISystem.MouseEventHandler( OnMouseClickMap );
 			m_guiSystem.OnMouseRightClick += new GUISystem.MouseEventHandler( OnMouseRightClick );
@@ -96,8 +96,8 @@ namespace GuardianAngelDevil
 			m_actorViewer = new ActorViewer( content.Load<SpriteFont>( "SegoeUI10" ), guiTiles.getTile( "SmallButton" ) );
 			m_guiSystem.RootControl.AddControl( m_actorViewer.BaseWindow );
 
-			Demon demon = new Demon( "Zozzael", new Sprite( content.RootDirectory + @"\", "VillainSprite.xml" ) );
-			TileSet cardSet = TileSetManager.GetSingleton().LoadTileSet( "Cards", content.RootDirectory + @"\", "Cards.xml" );
+			Demon demon = new Demon( "Zozzael", new Sprite( content.RootDirectory + "/", "VillainSprite.xml" ) );
+			TileSet cardSet = TileSetManager.GetSingleton().LoadTileSet( "Cards", content.RootDirectory + "/", "Cards.xml" );
 
 			m_cardPicker = new CardPicker();
 			m_cardBar = new CardBar( demon );

@@ -11,12 +11,14 @@ namespace FensaLio
         #region properties
 
         /// <summary>
-        /// Gets or sets the source rectangle in the tileset image texture.
+        /// Gets or sets the source rectangle in the tileset image texture. Its height lets taller
+        /// tiles be lifted when drawn.
         /// </summary>
         Rectangle Rectangle { get; set; }
 
         /// <summary>
-        /// Gets the offset that should be applied to positioning of this tile.
+        /// Gets the offset that should be applied to positioning of this tile: the pixel offset
+        /// from an entity's world position to where its sprite is drawn.
         /// </summary>
         Point Offset { get; }
 

@@ -79,9 +79,8 @@ namespace FensaLio
                 if (this.TileSetManager == null)
                     this.TileSetManager = new TileSetManager(m_content);
 
-                // The root directory is joined with a backslash, so the path built here assumes
-                // Windows separators.
-                map = new TileMap(m_content.RootDirectory+"\\", fileName, this.TileSetManager, m_screenWidth, m_screenHeight);
+                // The root directory is joined with a forward slash, which every platform accepts.
+                map = new TileMap(m_content.RootDirectory+"/", fileName, this.TileSetManager, m_screenWidth, m_screenHeight);
                 // Handlers are attached once, when the map is first loaded, so a cached map is
                 // never subscribed twice.
                 map.OnTransitionEvent += new TileMap.TileEventHandler( DoTransition );
