@@ -117,6 +117,24 @@ namespace GuardianAngelDevil.Tests
                 next.FireMouseLeftDown();
         }
 
+        public static IDungeonRoom Room(GameState state)
+        {
+            return Field<IDungeonRoom>(state, "m_dungeonRoom");
+        }
+
+        public static TileMap CurrentMap(GameState state)
+        {
+            return Field<MapManager>(state, "m_mapManager").CurrentMap;
+        }
+
+        /// <summary>Raises a tag's tile event the way an entity arriving on the tile does.</summary>
+        public static void StepOn(GameState state, string tagName)
+        {
+            TilePoint point = CurrentMap(state).getTag(tagName).Point;
+            TileMap.TileInfo info = CurrentMap(state).GetTileInfo(point.X, point.Y);
+            info.TileEvent(info, new TileMap.TileEventArgs(point.X, point.Y, null));
+        }
+
         /// <summary>The screen point over the centre of a tile of the current map.</summary>
         public static Point ScreenPoint(TileMap map, TilePoint tile)
         {

@@ -146,6 +146,7 @@ namespace GuardianAngelDevil
                     {
                         Map.SetTile( 1, tag.Name, "Tiles.OpenDoorDown" );
                         Map.SetCollision( tag, false );
+                        roomComplete = true;
                         if ( tag.Data.ContainsKey( "Hover" ) )
                         {
                             tag.Data.Remove( "Hover" );
@@ -154,7 +155,6 @@ namespace GuardianAngelDevil
                     }
                 }
             }
-            // roomComplete is never set to true here, so the unlock sound never plays.
             if ( roomComplete )
             {
                 // play sound about being unlocked.

@@ -115,6 +115,9 @@ namespace FensaLio
             if (IsValidTile(point.X, point.Y) && m_tiles[point.X, point.Y] != tile)
             {
                 m_tiles[point.X, point.Y] = tile;
+                // A layer loaded empty is skipped when drawing, so a tile set on it must clear that.
+                if (tile != null)
+                    IsEmpty = false;
                 return true;
             }
 
