@@ -134,10 +134,10 @@ namespace FensaLio
         {
             TilePoint tilePoint = null;
 
-            // The row is found using half-height steps, so it matches the row spacing used by
-            // TileToWorld.
+            // The rough cell is one whole tile high and holds an even row at its centre, so its row
+            // index is doubled to match the half-height row spacing used by TileToWorld.
             int worldX = (int)(worldCoord.X / m_tileWidth);
-            int worldY = (int)(worldCoord.Y * 2 / m_tileHeight);
+            int worldY = (int)(worldCoord.Y / m_tileHeight) * 2;
 
             // we need the modulus into an individual tile
             int pickX = (int)((worldCoord.X % m_tileWidth) + PickHelper.Rectangle.X);
