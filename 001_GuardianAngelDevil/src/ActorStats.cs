@@ -119,7 +119,7 @@ namespace GuardianAngelDevil
                 return;
 
             // For example 15 of 20 HP with a 64 pixel bar gives 0.75 and a width of 48; an HPMax
-            // of zero makes this division not finite. HP can fall below zero, which shows an empty bar.
+            // of zero makes this division not finite. HP below zero shows an empty bar.
             float hpPct = Math.Max(0, (float)m_actor.HP / m_actor.HPMax);
             int newWidth = (int)(hpPct * m_origBarWidth);
             Rectangle hpRect = m_actorHPTop.Image.Rectangle;
