@@ -10,21 +10,6 @@ namespace GuardianAngelDevil.Tests
 {
     public class CardTests
     {
-        /// <summary>A fresh game walked into the first room, its conversation over.</summary>
-        static GameState FirstRoom(LDGame game)
-        {
-            GameState state = NewState(game);
-            EndConversation(state);
-            StepOn(state, "ToDungeonRoom1");
-            EndConversation(state);
-            return state;
-        }
-
-        static List<ActorStats> Rows(GameState state, string bar)
-        {
-            return Field<List<ActorStats>>(Field<ActorStatBar>(state, bar), "m_actorStats");
-        }
-
         static Point ActorPoint(Actor actor)
         {
             Vector2 blit = actor.Entity.GetBlitPoint();

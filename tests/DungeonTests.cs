@@ -34,7 +34,7 @@ namespace GuardianAngelDevil.Tests
 
         static List<Actor> Listed(GameState state, string bar)
         {
-            return Field<List<ActorStats>>(Field<ActorStatBar>(state, bar), "m_actorStats").ConvertAll(s => s.Actor);
+            return Rows(state, bar).ConvertAll(s => s.Actor);
         }
 
         [Fact]
@@ -164,10 +164,7 @@ namespace GuardianAngelDevil.Tests
         {
             Run(game =>
             {
-                GameState state = NewState(game);
-                EndConversation(state);
-                StepOn(state, "ToDungeonRoom1");
-                EndConversation(state);
+                GameState state = FirstRoom(game);
                 IDungeonRoom room = Room(state);
                 Step(state, 0.05f);
                 Queue<Actor> queue = Field<Queue<Actor>>(room.ActorManager, "m_combatQueue");
@@ -249,10 +246,7 @@ namespace GuardianAngelDevil.Tests
             {
                 Func<GameState> bossRoom = () =>
                 {
-                    GameState s = NewState(game);
-                    EndConversation(s);
-                    StepOn(s, "ToDungeonRoom1");
-                    EndConversation(s);
+                    GameState s = FirstRoom(game);
                     StepOn(s, "ToHall");
                     StepOn(s, "ToBossRoom");
                     return s;
@@ -282,10 +276,7 @@ namespace GuardianAngelDevil.Tests
                 Step(state, 0.05f);
                 Assert.Same(Field<Conversation>(state, "m_demonKillsBlakeForOrb"), Room(state).Conversation);
 
-                state = NewState(game);
-                EndConversation(state);
-                StepOn(state, "ToDungeonRoom1");
-                EndConversation(state);
+                state = FirstRoom(game);
                 Room(state).Hero.TakeDamage(1000);
                 Step(state, 0.05f);
                 Assert.Same(Field<Conversation>(state, "m_blakeDiesWithoutOrb"), Room(state).Conversation);

@@ -20,7 +20,7 @@ namespace GuardianAngelDevil.Tests
                 MapManager maps = Field<MapManager>(state, "m_mapManager");
                 Assert.Equal("DungeonEntrance.tmx", maps.CurrentMap.Name);
 
-                IDungeonRoom room = Field<IDungeonRoom>(state, "m_dungeonRoom");
+                IDungeonRoom room = Room(state);
                 Assert.IsType<DungeonStartRoom>(room);
                 Assert.Equal("Zozzael", room.Villain.Name);
                 Assert.Same(maps.Player, room.Villain.Entity);
@@ -28,9 +28,9 @@ namespace GuardianAngelDevil.Tests
                 Assert.Equal("Blake", room.Hero.Name);
                 Assert.Equal(maps.CurrentMap.getTag("Hero").Point, room.Hero.Entity.TileLocation);
 
-                List<ActorStats> left = Field<List<ActorStats>>(Field<ActorStatBar>(state, "m_actorStatsLeft"), "m_actorStats");
+                List<ActorStats> left = Rows(state, "m_actorStatsLeft");
                 Assert.Equal(new[] { room.Hero }, left.ConvertAll(s => s.Actor));
-                Assert.Empty(Field<List<ActorStats>>(Field<ActorStatBar>(state, "m_actorStatsRight"), "m_actorStats"));
+                Assert.Empty(Rows(state, "m_actorStatsRight"));
 
                 ConversationWindow window = Field<ConversationWindow>(state, "m_conversationWindow");
                 Assert.True(window.BaseWindow.Visible);
@@ -46,7 +46,7 @@ namespace GuardianAngelDevil.Tests
             Run(game =>
             {
                 GameState state = NewState(game);
-                IDungeonRoom room = Field<IDungeonRoom>(state, "m_dungeonRoom");
+                IDungeonRoom room = Room(state);
                 ConversationWindow window = Field<ConversationWindow>(state, "m_conversationWindow");
                 ButtonControl next = Field<ButtonControl>(window, "m_nextButton");
                 TextControl text = Field<TextControl>(window, "m_text");
@@ -54,7 +54,7 @@ namespace GuardianAngelDevil.Tests
 
                 // While the intro runs, a click on the map does not move the demon.
                 TilePoint start = room.Villain.Entity.TileLocation;
-                Point floor = ScreenPoint(Field<MapManager>(state, "m_mapManager").CurrentMap, new TilePoint(start.X, start.Y + 3));
+                Point floor = ScreenPoint(CurrentMap(state), new TilePoint(start.X, start.Y + 3));
                 Call(state, "OnMouseClickMap", Mouse(floor.X, floor.Y));
                 Step(state, 1);
                 Assert.Equal(start, room.Villain.Entity.TileLocation);
@@ -90,8 +90,8 @@ namespace GuardianAngelDevil.Tests
             {
                 GameState state = NewState(game);
                 EndConversation(state);
-                IDungeonRoom room = Field<IDungeonRoom>(state, "m_dungeonRoom");
-                TileMap map = Field<MapManager>(state, "m_mapManager").CurrentMap;
+                IDungeonRoom room = Room(state);
+                TileMap map = CurrentMap(state);
                 Entity demon = room.Villain.Entity;
 
                 // The wall at x = 14 stands between the demon and the tile; a click on it is refused.

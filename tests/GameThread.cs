@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -125,6 +126,22 @@ namespace GuardianAngelDevil.Tests
         public static TileMap CurrentMap(GameState state)
         {
             return Field<MapManager>(state, "m_mapManager").CurrentMap;
+        }
+
+        /// <summary>A fresh game walked into the first room, its conversation over.</summary>
+        public static GameState FirstRoom(LDGame game)
+        {
+            GameState state = NewState(game);
+            EndConversation(state);
+            StepOn(state, "ToDungeonRoom1");
+            EndConversation(state);
+            return state;
+        }
+
+        /// <summary>The rows of one of the state's stat bars.</summary>
+        public static List<ActorStats> Rows(GameState state, string bar)
+        {
+            return Field<List<ActorStats>>(Field<ActorStatBar>(state, bar), "m_actorStats");
         }
 
         /// <summary>Raises a tag's tile event the way an entity arriving on the tile does.</summary>
