@@ -175,6 +175,19 @@ namespace GuardianAngelDevil.Tests
                 Assert.Equal(0, shield.Damage);
                 new BreakEquipmentCard(tile, "", "Tunic").AffectMonster(blake);
                 Assert.Single(blake.Equipment);
+
+                // A sword for either hand replaces only the first weaker item, and nothing equipped
+                // is also kept in the inventory.
+                new GiveItemCard(tile, "Copper Short Sword").AffectMonster(blake);
+                new BreakEquipmentCard(tile, "", "Hand1").AffectMonster(blake);
+                Item broken = blake.Equipment["Hand1"];
+                new GiveItemCard(tile, "Copper Short Sword").AffectMonster(blake);
+                Assert.Same(broken, blake.Equipment["Hand2"]);
+                Assert.Equal(5, blake.Damage);
+                List<Item> inventory = Field<List<Item>>(blake, "m_inventory");
+                Assert.Equal(new[] { "Copper Shield", "Copper Shield", "Iron Shield" }, inventory.Select(i => i.Name));
+                blake.EquipItem(EquipmentManager.Singleton.CreateItem("Leather Tunic"), "Tunic");
+                Assert.Equal(3, inventory.Count);
             });
         }
 
@@ -197,6 +210,10 @@ namespace GuardianAngelDevil.Tests
                 Assert.Equal(32, bar.Image.Rectangle.Width);
                 skeleton.TakeDamage(100);
                 Assert.Equal(0, bar.Image.Rectangle.Width);
+
+                ActorStatBar rightBar = Field<ActorStatBar>(state, "m_actorStatsRight");
+                room.ActorManager.RemoveActor(skeleton);
+                Assert.Equal(Rows(state, "m_actorStatsRight").Select(r => r.Window), Field<List<GUIControl>>(rightBar.BaseWindow, "m_childControls"));
 
                 StepOn(state, "ToHall");
                 Assert.Equal(new[] { "Rat" }, Rows(state, "m_actorStatsRight").Select(r => r.Actor.Name));

@@ -197,6 +197,26 @@ namespace GuardianAngelDevil.Tests
                 Assert.False(skeleton.Entity.BlocksMovement);
                 Assert.Same(skeleton.Entity.Sprite.m_animations["Dead"], Field<AnimatedTile>(skeleton.Entity.Sprite, "m_animation"));
                 Assert.DoesNotContain(skeleton, room.ActorManager.GetListOfFaction(Actor.FactionType.Monster));
+
+                Actor other = room.ActorManager.GetListOfFaction(Actor.FactionType.Monster)[0];
+                int emitters = Field<List<ParticleEmitter>>(other.Entity, "m_attachedEmitters").Count;
+                other.InitCombat();
+                Assert.Equal(emitters, Field<List<ParticleEmitter>>(other.Entity, "m_attachedEmitters").Count);
+
+                // An empty Equipment element and a weapon with no particles.
+                CombatantFactory.ResourcePath = "Data";
+                CombatantFactory factory;
+                try { factory = new CombatantFactory("Combatants.xml"); }
+                finally { CombatantFactory.ResourcePath = game.Content.RootDirectory; }
+                Assert.Equal("Leather Tunic", factory.CreateActor("Guard").Equipment["Tunic"].Name);
+                Actor biter = factory.CreateActor("Biter");
+                Assert.Empty(biter.Equipment);
+                Assert.Equal("Blood", biter.HitReactionParticles);
+                biter.Entity.Map = room.Hero.Entity.Map;
+                biter.Entity.TileLocation = new TilePoint(room.Hero.Entity.TileLocation.X + 1, room.Hero.Entity.TileLocation.Y);
+                hp = room.Hero.HP;
+                biter.TakeTurn(room.ActorManager);
+                Assert.Equal(hp - 20, room.Hero.HP);
             });
         }
 

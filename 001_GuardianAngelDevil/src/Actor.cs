@@ -184,8 +184,10 @@ namespace GuardianAngelDevil
                 -24, PlanarParticleCollider.PlaneType.Y, PlanarParticleCollider.ComparisonType.Lesser));
             Entity.AttachEmitter(m_hitReactionEmitter);
 
-            // Unlike the hit emitter, an earlier weapon emitter is not removed before a new one is
+            // As with the hit emitter, an earlier weapon emitter is detached before a new one is
             // attached.
+            if (m_weaponAttackEmitter != null)
+                Entity.RemoveEmitter(m_weaponAttackEmitter);
             if (WeaponParticles == "Sword")
             {
                 //weapon attack particles emitter (sword)
@@ -257,8 +259,8 @@ namespace GuardianAngelDevil
         private List<Item> m_inventory = new List<Item>();
 
         /// <summary>
-        /// Equips the item into the first empty slot it lists; otherwise it replaces any
-        /// lower-scored item in its slots and passes each displaced item back through GiveItem, so
+        /// Equips the item into the first empty slot it lists; otherwise it replaces the first
+        /// lower-scored item in its slots and passes the displaced item back through GiveItem, so
         /// it may find another slot before landing in the inventory.
         /// </summary>
         public void GiveItem(Item item)
@@ -283,11 +285,11 @@ namespace GuardianAngelDevil
                         Equipment[slot] = item;
                         //put it in my inventory
                         GiveItem(equippedItem);
+                        foundSlot = true;
+                        break;
                     }
                 }
             }
-            // foundSlot is set only by an empty slot, so an item that replaced a weaker one is
-            // also added to the inventory while staying equipped.
             if (!foundSlot)
             {
                 //put it in my inventory
@@ -295,13 +297,9 @@ namespace GuardianAngelDevil
             }
         }
 
-        /// <summary>
-        /// With no item in the slot, oldItem stays as the new item itself, which is then also put
-        /// into the inventory.
-        /// </summary>
         public void EquipItem(Item item, string slot)
         {
-            Item oldItem = item;
+            Item oldItem = null;
             //remove the old, put it in my inventory
             if (Equipment.ContainsKey(slot))
                 oldItem = Equipment[slot];
@@ -403,8 +401,9 @@ namespace GuardianAngelDevil
                     //do damage, play sounds
                     m_lastAttacked.TakeDamage(Damage);
                     Content.Load<SoundEffect>("Attack").Play();
-                    //attack particles
-                    m_weaponAttackEmitter.Start(0.25f);
+                    //attack particles; a weapon type with no particles has no emitter
+                    if (m_weaponAttackEmitter != null)
+                        m_weaponAttackEmitter.Start(0.25f);
                 }
                 else if (path != null)
                 {

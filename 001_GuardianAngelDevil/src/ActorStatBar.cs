@@ -49,6 +49,8 @@ namespace GuardianAngelDevil
                 m_actorManager = value;
                 m_actorManager.OnActorAdded += DoActorAdded;
                 m_actorManager.OnActorRemoved += DoActorRemoved;
+                foreach (var stats in m_actorStats)
+                    stats.Release();
                 m_actorStats.Clear();
                 BaseWindow.RemoveAllChildren();
                 m_curY = 0;
@@ -95,8 +97,8 @@ namespace GuardianAngelDevil
         }
 
         /// <summary>
-        /// The row is taken out of the list and the remaining rows are restacked, but its window
-        /// stays a child of BaseWindow.
+        /// The row is taken out of the list and out of BaseWindow, and the remaining rows are
+        /// restacked.
         /// </summary>
         public void DoActorRemoved(Actor actor)
         {
@@ -112,6 +114,8 @@ namespace GuardianAngelDevil
             if (s != null)
             {
                 s.OnActorClick -= DoActorClick;
+                s.Release();
+                BaseWindow.RemoveControl(s.Window);
                 m_actorStats.Remove(s);
             }
             ReformatControls();

@@ -102,6 +102,14 @@ namespace GuardianAngelDevil
             }
         }
 
+        /// <summary>
+        /// Stops following the actor's HP once the row is discarded.
+        /// </summary>
+        public void Release()
+        {
+            m_actor.OnHPChanged -= DoHPChanged;
+        }
+
         private void DoActorImageClicked(object sender, EventArgs args)
         {
             if (OnActorClick != null)

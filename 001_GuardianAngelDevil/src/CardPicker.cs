@@ -80,10 +80,10 @@ namespace GuardianAngelDevil
 
         public Card PickCard() {
             int subtotal = 0;
-            // Draws a value from 1 to m_total - 1 and walks the running sum; the first item whose
+            // Draws a value from 1 to m_total and walks the running sum; the first item whose
             // cumulative weight reaches it wins. With no cards the loop finds nothing and this
             // throws.
-            int randomNum = m_random.Next(m_total - 1) + 1;
+            int randomNum = m_random.Next(m_total) + 1;
             foreach (LotteryItem li in m_cards) {
                 subtotal += li.Chance;
                 if (subtotal >= randomNum) {

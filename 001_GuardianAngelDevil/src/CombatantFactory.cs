@@ -59,7 +59,8 @@ namespace GuardianAngelDevil
                             reader.Read();
                             if (reader.IsStartElement("Equipment"))
                             {
-                                for (; reader.Read() && !ReaderHelper.AtEndTagFor(reader, "Equipment"); )
+                                // A self-closing Equipment element has no end tag to stop at.
+                                for (bool isEmpty = reader.IsEmptyElement; !isEmpty && reader.Read() && !ReaderHelper.AtEndTagFor(reader, "Equipment"); )
                                 {
                                     if (reader.IsStartElement("Item"))
                                     {

@@ -53,9 +53,8 @@ namespace GuardianAngelDevil
                 TTL -= deltaTime;
                 if (TTL <= 1)
                 {
-                    // Channels scale from TTL/5, so the fade begins at one fifth brightness (TTL 1
-                    // gives 0.2) and drops to 0 rather than starting from full white.
-                    Color newColor = new Color(TTL / 5, TTL / 5, TTL / 5, TTL / 5);
+                    // Channels scale with TTL, so the fade runs from full white at TTL 1 down to 0.
+                    Color newColor = new Color(TTL, TTL, TTL, TTL);
                     m_text.TextColor = newColor;
                     m_title.TextColor = newColor;
                 }
