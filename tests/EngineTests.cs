@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml;
 using FensaLio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -189,6 +191,79 @@ namespace GuardianAngelDevil.Tests
                 Assert.Equal(0, water.Rectangle.X);
                 set.update(0.31f);
                 Assert.Equal(32, water.Rectangle.X);
+            });
+        }
+
+        [Fact]
+        public void SpritesReadTheirOwnAnimationsReplayThemAndHitTestTheirFrame()
+        {
+            Run(game =>
+            {
+                NewState(game);
+                XmlReader reader = XmlReader.Create(new StringReader("<Sprites>" +
+                    "<Sprite TileSetName=\"Villain\" TileSet=\"Villain.xml\"><Animation Name=\"StandSouth\" ID=\"1\"/></Sprite>" +
+                    "<Sprite TileSetName=\"Villain\" TileSet=\"Villain.xml\"><Animation Name=\"Dead\" ID=\"1\"/></Sprite></Sprites>"));
+                reader.ReadToFollowing("Sprite");
+                Sprite sprite = new Sprite(reader, "Content/");
+                Assert.Equal(new[] { "StandSouth" }, sprite.m_animations.Keys);
+
+                // A sheet whose left frame is clear and whose right frame is solid.
+                Texture2D sheet = new Texture2D(game.GraphicsDevice, 64, 32);
+                sheet.SetData(Enumerable.Range(0, 64 * 32).Select(i => i % 64 < 32 ? Color.Transparent : Color.White).ToArray());
+                Tile clear = new Tile(new Rectangle(0, 0, 32, 32), sheet);
+                Tile solid = new Tile(new Rectangle(32, 0, 32, 32), sheet);
+                AnimatedTile swing = sprite.createAnimation("Swing", false);
+                swing.addFrame(clear, 0.1f);
+                swing.addFrame(solid, 0.1f);
+
+                Entity entity = new Entity(sprite);
+                entity.Map = new TileMap("Clicks", TileMap.MapType.Orthogonal, 4, 4, 32, 32, 1, 0, 800, 600);
+                entity.TileLocation = new TilePoint(1, 1);
+                sprite.changeAnimation("Swing");
+                int finished = 0;
+                sprite.OnAnimationFinished += (s, e) => finished++;
+                sprite.update(0.1f);
+                sprite.update(0.1f);
+                Assert.Equal(1, finished);
+                Assert.Same(solid, sprite.Tile);
+                Vector2 blit = entity.GetBlitPoint();
+                Point click = new Point((int)blit.X + 4, (int)blit.Y + 4);
+                Assert.True(entity.IsClicked(click));
+
+                sprite.changeAnimation("Swing");
+                Assert.Same(clear, sprite.Tile);
+                Assert.False(entity.IsClicked(click));
+            });
+        }
+
+        [Fact]
+        public void AMapReadsEveryObjectAndDrawsToTheScreenEdge()
+        {
+            Run(game =>
+            {
+                NewState(game);
+                TileMap map = new TileMap("Data/", "Tags.tmx", TileSetManager.GetSingleton(), 800, 600);
+                Assert.Empty(map.getTag("Ring").Data);
+                Assert.Equal("A sign", map.getTag("Sign").Data["Hover"]);
+                Assert.Equal(new TilePoint(0, 0), map.GetTileInfo(0, 0).tag.Point);
+
+                // A 100 pixel screen scrolled 30 pixels needs five 32 pixel columns.
+                TileMap edge = new TileMap("Edge", TileMap.MapType.Orthogonal, 5, 1, 32, 32, 1, 0, 100, 32);
+                ITile still = TileSetManager.GetSingleton().GetTileSet("Water").getTile("Still");
+                for (int x = 0; x < 5; x++)
+                    Field<List<TileLayer>>(edge, "m_tileLayers")[0].SetTile(new TilePoint(x, 0), still);
+                edge.DrawOffset = new Point(30, 0);
+                RenderTarget2D target = new RenderTarget2D(game.GraphicsDevice, 100, 32);
+                SpriteBatch batch = new SpriteBatch(game.GraphicsDevice);
+                game.GraphicsDevice.SetRenderTarget(target);
+                game.GraphicsDevice.Clear(Color.Transparent);
+                batch.Begin();
+                edge.Draw(batch);
+                batch.End();
+                game.GraphicsDevice.SetRenderTarget(null);
+                Color[] right = new Color[1];
+                target.GetData(0, new Rectangle(99, 16, 1, 1), right, 0, 1);
+                Assert.Equal(255, right[0].A);
             });
         }
 

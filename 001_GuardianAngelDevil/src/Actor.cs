@@ -156,10 +156,13 @@ namespace GuardianAngelDevil
                 reactionTiles.Add(particleSet.getTile("Bone4"));
             }
 
-            // The old hit emitter is detached before replacing it so calling this again does not
-            // leave a second emitter on the entity.
+            // The old hit emitter is detached and released before replacing it so calling this
+            // again does not leave a second emitter on the entity.
             if (m_hitReactionEmitter != null)
+            {
                 Entity.RemoveEmitter(m_hitReactionEmitter);
+                m_hitReactionEmitter.Dispose();
+            }
             //hit reaction particles emitter
             m_hitReactionEmitter = new ParticleEmitter(reactionTiles, new Vector2(16, 24), GraphicsDevice);
             m_hitReactionEmitter.StartColor = Color.White;
@@ -184,10 +187,13 @@ namespace GuardianAngelDevil
                 -24, PlanarParticleCollider.PlaneType.Y, PlanarParticleCollider.ComparisonType.Lesser));
             Entity.AttachEmitter(m_hitReactionEmitter);
 
-            // As with the hit emitter, an earlier weapon emitter is detached before a new one is
-            // attached.
+            // As with the hit emitter, an earlier weapon emitter is detached and released before a
+            // new one is attached.
             if (m_weaponAttackEmitter != null)
+            {
                 Entity.RemoveEmitter(m_weaponAttackEmitter);
+                m_weaponAttackEmitter.Dispose();
+            }
             if (WeaponParticles == "Sword")
             {
                 //weapon attack particles emitter (sword)

@@ -37,7 +37,7 @@ namespace GuardianAngelDevil
         /// </summary>
         public CombatantFactory(string actorDefinitionsXML)
         {
-            using (FileStream stream = new FileStream(ResourcePath + "/" + actorDefinitionsXML, FileMode.Open))
+            using (FileStream stream = new FileStream(ResourcePath + "/" + actorDefinitionsXML, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader reader = XmlReader.Create(stream))
                 {

@@ -34,7 +34,7 @@ namespace GuardianAngelDevil
         {
             Singleton = this;
 
-            using (FileStream stream = new FileStream(xmlFile, FileMode.Open))
+            using (FileStream stream = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader reader = XmlReader.Create(stream))
                 {

@@ -93,6 +93,7 @@ namespace FensaLio
             while (!m_open.isEmpty())
             {
                 endNode = m_open.pop();
+                endNode.onOpen = false;
 
                 // If this an adjacent tile path find, but we are adjacent
                 // Construct the path and return the cost of the path.
@@ -264,8 +265,9 @@ namespace FensaLio
                 if (!existing.onOpen || (!(node.total > existing.total)))
                 {
 
-                    //Check if it's on the closed list, and has a higher cost
-                    if (!existing.onClosed || (!(node.total > existing.total)))
+                    //Check if it's on the closed list, and has a higher cost; only a cheaper route
+                    //reopens it, so an equal route does not expand it again
+                    if (!existing.onClosed || node.total < existing.total)
                     {
                         existing.onClosed = false; //Make sure it's off the Closed list
 

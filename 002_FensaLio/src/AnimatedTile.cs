@@ -76,7 +76,7 @@ namespace FensaLio
             // set our current tiles to some random values.
             m_curIndex = rand.Next(other.m_tiles.Count);
             m_curFrame = other.m_tiles[m_curIndex];
-            m_curTime = (float)(rand.NextDouble() * other.m_curFrame.FrameTime);
+            m_curTime = (float)(rand.NextDouble() * m_curFrame.FrameTime);
         }
 
         public ITile Tile
@@ -106,6 +106,7 @@ namespace FensaLio
                 Finished = false;
                 m_curTime = 0;
                 m_curIndex = 0;
+                m_curFrame = m_tiles[m_curIndex];
             }
         }
 

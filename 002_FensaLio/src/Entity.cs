@@ -161,9 +161,10 @@ namespace FensaLio
 
             if (entityRect.Contains(clickPoint))
             {
-                // Click position relative to the sprite's top left, used as the texel to read.
+                // Click position relative to the sprite's top left, moved into the frame's source
+                // rectangle to give the texel to read.
                 Point entityPoint = new Point(clickPoint.X - entityRect.X, clickPoint.Y - entityRect.Y);
-                Rectangle pointRect = new Rectangle(entityPoint.X, entityPoint.Y, 1, 1);
+                Rectangle pointRect = new Rectangle(Sprite.Tile.Rectangle.X + entityPoint.X, Sprite.Tile.Rectangle.Y + entityPoint.Y, 1, 1);
                 Color[] color = new Color[1];
                 // Reads only the one texel under the click instead of the whole texture.
                 Sprite.Tile.Image.GetData<Color>(0, pointRect, color, 0, 1);

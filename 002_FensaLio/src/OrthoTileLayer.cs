@@ -41,7 +41,7 @@ namespace FensaLio
                 int hIndex = 0;
                 
                 // count from x (cull min) to xmax (cull max + tiles on screen)
-                for (int x = firstTile.X; x < (firstTile.X + screenTilesX + 1); x++)
+                for (int x = firstTile.X; x < (firstTile.X + screenTilesX + 2); x++)
                 {
                     // The culling window can extend past the map edges, so every index is bounds
                     // checked before the array is read.
@@ -120,7 +120,7 @@ namespace FensaLio
                 int hIndex = 0;
 
                 // count from x (cull min) to xmax (cull max + tiles on screen)
-                for (int x = firstTile.X; x < (firstTile.X + screenTilesX + 1); x++)
+                for (int x = firstTile.X; x < (firstTile.X + screenTilesX + 2); x++)
                 {
                     if (this.IsValidTile(x, y))
                     {

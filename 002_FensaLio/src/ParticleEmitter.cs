@@ -92,6 +92,14 @@ namespace FensaLio
             Initialize();
         }
 
+        /// <summary>
+        /// Releases the emitter's own sprite batch once the emitter is no longer used.
+        /// </summary>
+        public void Dispose()
+        {
+            m_spriteBatch.Dispose();
+        }
+
         public void AddAffector(IParticleAffector affector)
         {
             m_affectors.Add(affector);

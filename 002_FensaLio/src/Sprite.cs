@@ -18,7 +18,7 @@ namespace FensaLio
         {
             string file = resourcePath + fileName;
             
-            using (System.IO.FileStream fs = new System.IO.FileStream(file, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 using (XmlReader xmlReader = XmlReader.Create(fs))
                 {
@@ -34,8 +34,8 @@ namespace FensaLio
         }
 
         /// <summary>
-        /// The reader must be on the Sprite element. Reading stops at the first closing TileSet
-        /// tag, or at the end of the document.
+        /// The reader must be on the Sprite element. Reading stops at its closing Sprite tag, or at
+        /// the end of the document.
         /// </summary>
         private void LoadSprite(XmlReader xmlReader, string resourcePath)
         {
@@ -46,7 +46,7 @@ namespace FensaLio
             tsm.LoadTileSet(tsName, resourcePath, ts);
             TileSet tileSet = tsm.GetTileSet(tsName);
 
-            while (xmlReader.Read() && !ReaderHelper.AtEndTagFor(xmlReader, "TileSet"))
+            while (xmlReader.Read() && !ReaderHelper.AtEndTagFor(xmlReader, "Sprite"))
             {
                 if (xmlReader.IsStartElement() && xmlReader.Name == "Animation")
                 {
@@ -76,6 +76,7 @@ namespace FensaLio
         public AnimatedTile createAnimation(string name, bool loop)
         {
             AnimatedTile anim = new AnimatedTile(name, loop);
+            anim.OnFinished += OnTileAnimationFinished;
             m_animations.Add(name, anim);
             return anim;
         }

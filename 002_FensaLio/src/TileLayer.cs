@@ -62,8 +62,6 @@ namespace FensaLio
             // values in y-major order.
             using (BinaryReader data = ReaderHelper.GetDataReader(width, height, xmlReader))
             {
-                // Declared outside the loops, so if no tileset range covers a gid, the tile found
-                // for an earlier gid is stored again.
                 ITile tile = null;
                 for (Int32 y = 0; y < height; y++)
                 {
@@ -74,6 +72,8 @@ namespace FensaLio
                         if (gid > 0)
                         {
                             IsEmpty = false;
+                            // A gid that no tileset range covers leaves the cell empty.
+                            tile = null;
                             foreach (TilesetGID t in tilesetGID)
                             {
                                 // The tileset list is searched in order and the first set whose

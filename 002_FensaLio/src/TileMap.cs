@@ -175,7 +175,7 @@ namespace FensaLio
         {
             Name = fileName;
             string filePath = resourcePath + fileName;
-            using (FileStream fs = new FileStream(filePath, FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader reader = XmlReader.Create(fs))
                 {
@@ -294,7 +294,10 @@ namespace FensaLio
                                                     // iso object coordinates in those units.
                                                     tag = makeTag(reader, TileHeight, TileHeight);
                                                 }
-                                                m_tags.Add(tag.Name, tag);
+                                                // An object without a name still applies to its
+                                                // tiles, but cannot be looked up by name.
+                                                if(tag.Name != null)
+                                                    m_tags.Add(tag.Name, tag);
                                                 ApplyToAllTileInfos(tag, tagType);
                                             }
                                         }
@@ -347,9 +350,11 @@ namespace FensaLio
             tag.Size = new TilePoint(width, height);
             if (!xmlReader.IsEmptyElement)
             {
-                // Reads child property elements into Data until the closing properties tag. A
-                // duplicate property name throws from Dictionary.Add.
-                while (xmlReader.Read() && (xmlReader.Name != "properties" || xmlReader.IsStartElement()))
+                // Reads child property elements into Data until the closing properties tag, or the
+                // closing object tag when it has no properties. A duplicate property name throws
+                // from Dictionary.Add.
+                while (xmlReader.Read() && (xmlReader.Name != "properties" || xmlReader.IsStartElement())
+                    && (xmlReader.Name != "object" || xmlReader.IsStartElement()))
                 {
                     if (xmlReader.Name == "property")
                     {
@@ -578,7 +583,7 @@ namespace FensaLio
                         SetCollision(newTag, collision);
                     }
                     // if the hover element has lock in its description, remove it.
-                    if(sender.tag.Data.ContainsKey("Hover") && sender.tag.Data["HoverTitle"].Contains("Lock"))
+                    if(sender.tag.Data.ContainsKey("Hover") && sender.tag.Data.ContainsKey("HoverTitle") && sender.tag.Data["HoverTitle"].Contains("Lock"))
                     {
                         sender.tag.Data.Remove("Hover");
                         sender.tag.Data.Remove("HoverTitle");

@@ -69,7 +69,7 @@ namespace FensaLio
 
             string extName = System.IO.Path.GetExtension(fileName);
 
-            using (FileStream fs = new FileStream(file, FileMode.Open))
+            using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader xmlReader = XmlReader.Create(fs))
                 {

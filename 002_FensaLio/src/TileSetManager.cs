@@ -56,7 +56,7 @@ namespace FensaLio
         }
         public TileSet LoadTileSet(string tsxFile)
         {
-            using (FileStream fs = new FileStream(tsxFile, FileMode.Open))
+            using (FileStream fs = new FileStream(tsxFile, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader reader = XmlReader.Create(fs))
                 {
