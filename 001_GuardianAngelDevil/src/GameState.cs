@@ -309,12 +309,11 @@ namespace GuardianAngelDevil
 			{
 				TilePoint point = m_mapManager.CurrentMap.getSquareUnderScreenPoint( pos );
 				TileMap.TileInfo info = m_mapManager.CurrentMap.GetTileInfo( point.X, point.Y );
-				// A tile can have "Hover" without "HoverTitle", and then the indexer throws; both
-				// keys are expected together.
+				// A tile can have "Hover" without "HoverTitle", which shows an empty title.
 				if ( info != null && info.tag != null && info.tag.Data.ContainsKey( "Hover" ) )
 				{
 					string text = info.tag.Data["Hover"];
-					string title = info.tag.Data["HoverTitle"];
+					string title = info.tag.Data.ContainsKey( "HoverTitle" ) ? info.tag.Data["HoverTitle"] : "";
 					m_tooltipText.Show( pos, title, text );
 				}
 				if ( m_selectedCard != null )
