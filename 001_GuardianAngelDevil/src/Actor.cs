@@ -193,6 +193,7 @@ namespace GuardianAngelDevil
             {
                 Entity.RemoveEmitter(m_weaponAttackEmitter);
                 m_weaponAttackEmitter.Dispose();
+                m_weaponAttackEmitter = null;
             }
             if (WeaponParticles == "Sword")
             {
