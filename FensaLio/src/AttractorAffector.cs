@@ -31,9 +31,9 @@ namespace FensaLio
         public void Affect(Particle particle, float deltaTime)
         {
             Vector2 vec = (Position - particle.Position);
-            float dist = vec.LengthSquared();
+            float distanceSquared = vec.LengthSquared();
             float angle = (float)Math.Atan2(vec.X, vec.Y);
-            float val = Strength / dist;
+            float val = Strength / distanceSquared;
             particle.Velocity += new Vector2(val * (float)Math.Sin(angle), val * (float)Math.Cos(angle));
         }
     }

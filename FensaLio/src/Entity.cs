@@ -254,17 +254,17 @@ namespace FensaLio
             // path as our starting item,
             if (m_path != null && m_path.Count > 0)
             {
-                // Path ends are stored last-first, so element 0 is the destination of the current
-                // route and the new search starts from it.
-                TilePoint previousDestination = m_path[m_path.Count - 1];
-                AStar.GetSingleton().GetPath(this.Map, previousDestination.X, previousDestination.Y, position.X, position.Y, out m_path, false);
+                // The last element is the next step, so the new search starts from the tile the
+                // entity is already heading to.
+                TilePoint nextStep = m_path[m_path.Count - 1];
+                AStar.GetSingleton().GetPath(this.Map, nextStep.X, nextStep.Y, position.X, position.Y, out m_path, false);
 
                 //If our point is no longer reachable, continue at the old one
 
                 if (m_path == null)
                 {
                     m_path = new List<TilePoint>();
-                    m_path.Add(previousDestination);
+                    m_path.Add(nextStep);
                 }
             }
             else
@@ -335,8 +335,8 @@ namespace FensaLio
         {
             if (m_path != null && m_path.Count > 0)
             {
-                TilePoint previousDestination = m_path[m_path.Count - 1];
-                AStar.GetSingleton().GetPath(this.Map, previousDestination.X, previousDestination.Y, position.X, position.Y, out path, true);
+                TilePoint nextStep = m_path[m_path.Count - 1];
+                AStar.GetSingleton().GetPath(this.Map, nextStep.X, nextStep.Y, position.X, position.Y, out path, true);
             }
             else
             {

@@ -136,8 +136,8 @@ namespace FensaLio
 
             // The rough cell is one whole tile high and holds an even row at its centre, so its row
             // index is doubled to match the half-height row spacing used by TileToWorld.
-            int worldX = (int)(worldCoord.X / m_tileWidth);
-            int worldY = (int)(worldCoord.Y / m_tileHeight) * 2;
+            int tileX = (int)(worldCoord.X / m_tileWidth);
+            int tileY = (int)(worldCoord.Y / m_tileHeight) * 2;
 
             // we need the modulus into an individual tile
             int pickX = (int)((worldCoord.X % m_tileWidth) + PickHelper.Rectangle.X);
@@ -149,29 +149,29 @@ namespace FensaLio
 
             if (color[0].A == 0)
             {
-                tilePoint = new TilePoint(worldX, worldY);
+                tilePoint = new TilePoint(tileX, tileY);
             }
             // UR
             else if (color[0].R > 0)
             {
                 if (color[0].G > 0)
                 {
-                    tilePoint = new TilePoint(worldX, worldY - 1);
+                    tilePoint = new TilePoint(tileX, tileY - 1);
                 }
                 else
                 {
-                    tilePoint = new TilePoint(worldX - 1, worldY - 1);
+                    tilePoint = new TilePoint(tileX - 1, tileY - 1);
                 }
             }
             // DL
             else if (color[0].G > 0 && color[0].R == 0)
             {
-                tilePoint = new TilePoint(worldX - 1, worldY + 1);
+                tilePoint = new TilePoint(tileX - 1, tileY + 1);
             }
             // DR
             else if (color[0].B > 0)
             {
-                tilePoint = new TilePoint(worldX, worldY + 1);
+                tilePoint = new TilePoint(tileX, tileY + 1);
             }
             return tilePoint;
         }

@@ -196,7 +196,7 @@ namespace FensaLio
             }
 
             int randomTileIndex = m_random.Next(m_tiles.Count);
-            ITile seletedTile = m_tiles[randomTileIndex];
+            ITile selectedTile = m_tiles[randomTileIndex];
 
 
             Vector2 startingPosition = new Vector2(0, 0);
@@ -220,7 +220,7 @@ namespace FensaLio
 
             float ttl = MathCommon.GetRandomValueVariance(TTLAverage, TTLVariance);
 
-            newParticle.Init(seletedTile, startingPosition, startingDirection * startingSpeed, startingAngle, startingAngularVelocity, 
+            newParticle.Init(selectedTile, startingPosition, startingDirection * startingSpeed, startingAngle, startingAngularVelocity, 
                 startingColor, endColor, startingSize, sizeChange, ttl);
 
             foreach (IParticleInitializer initializer in m_initializers)

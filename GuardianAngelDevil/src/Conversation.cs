@@ -59,7 +59,7 @@ namespace GuardianAngelDevil
         /// <summary>
         /// True when exactly one line is left.
         /// </summary>
-        internal bool IsAtLeastLine()
+        internal bool IsAtLastLine()
         {
             return m_lines.Count == 1;
         }

@@ -67,7 +67,7 @@ namespace GuardianAngelDevil {
             m_text.Text = string.Format("{0}: {1}", speaker, m_conversation.CurrentLine.Line);
             // On the last line an ending conversation hides the button so the window cannot be
             // closed; others relabel it "End".
-            if (m_conversation.IsAtLeastLine()) {
+            if (m_conversation.IsAtLastLine()) {
                 if (m_conversation.IsEndingConversation)
                 {
                     m_nextButton.Visible = false;
