@@ -150,7 +150,6 @@ namespace FensaLio
 
             m_open.push(node); //This will sort it into the right place
 
-            result = new List<TilePoint>();
             PathMapTile endNode = null;
 
             while (!m_open.isEmpty())
@@ -190,7 +189,6 @@ namespace FensaLio
             PathMapTile node = new PathMapTile();
             node.x = point.X;
             node.y = point.Y;
-            TilePoint parentPoint = new TilePoint(parent.x, parent.y);
 
             PathMapTile existing = null;
 
@@ -298,8 +296,7 @@ namespace FensaLio
         private PathMapTile GetTile(int x, int y)
         {
             PathMapTile node;
-            bool found = m_master.TryGetValue(x + (y * m_size), out node);
-            if (found)
+            if (m_master.TryGetValue(x + (y * m_size), out node))
             {
                 return node;
             }
@@ -360,7 +357,7 @@ namespace FensaLio
         private float GetHeuristic(int x, int y)
         {
             // Manhattan distance to the goal.
-            return (float)(Math.Abs(x - m_endX) + Math.Abs(y - m_endY));
+            return Math.Abs(x - m_endX) + Math.Abs(y - m_endY);
 
         }
     }

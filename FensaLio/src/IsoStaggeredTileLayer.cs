@@ -81,15 +81,12 @@ namespace FensaLio
 
         /// <summary>
         /// Walks the grid in the same row order as Draw so that entities in lower rows are drawn
-        /// later, on top. The x offset is not used.
+        /// later, on top.
         /// </summary>
         public override void DrawEntities(SpriteBatch spriteBatch, Point drawOffset, TileMap.TileInfo[,] tileInfo)
         {
-            int yOffset = 0;
             for (int tileY = 0; tileY < m_tileCountY; ++tileY)
             {
-
-                int xOffset = 0;
                 for (int tileX = 0; tileX < m_tileCountX; ++tileX)
                 {
                     if (IsValidTile(tileX, tileY))
@@ -103,11 +100,7 @@ namespace FensaLio
                             }
                         }
                     }
-
-                    xOffset += m_tileWidth;
                 }
-
-                yOffset += m_tileHeight / 2;
             }
         }
 

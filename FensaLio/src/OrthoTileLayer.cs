@@ -111,14 +111,9 @@ namespace FensaLio
             // We'll need to render a tile for every modulus-one number of tiles
             TilePoint firstTile = new TilePoint(drawOffset, this.m_tileWidth);
 
-            // the vertical pixel index
-            int vIndex = 0;
-
             // count from y (cull min) to ymax (cull min + tiles on screen)
             for (int y = firstTile.Y; y < (firstTile.Y + screenTilesY + 2); y++)
             {
-                int hIndex = 0;
-
                 // count from x (cull min) to xmax (cull max + tiles on screen)
                 for (int x = firstTile.X; x < (firstTile.X + screenTilesX + 2); x++)
                 {
@@ -135,13 +130,7 @@ namespace FensaLio
                                 e.Draw(spriteBatch);
                         }
                     }
-
-                    // increment the pixel counter
-                    hIndex += this.m_tileWidth;
                 }
-
-                // increment the pixel counter
-                vIndex += this.m_tileHeight;
             }
         }
     }

@@ -86,7 +86,7 @@ namespace FensaLio
                 return;
             // The sprite rotates and scales about the centre of its tile rectangle, using integer
             // halving.
-            Vector2 origin = new Vector2((float)(Tile.Rectangle.Width / 2), (float)(Tile.Rectangle.Height / 2));
+            Vector2 origin = new Vector2(Tile.Rectangle.Width / 2, Tile.Rectangle.Height / 2);
             spriteBatch.Draw(Tile.Image, Position + drawOffset, Tile.Rectangle, m_renderColor, Angle, origin, Size, SpriteEffects.None, 0.0f);
         }
     }

@@ -19,14 +19,9 @@ namespace FensaLio
 
             if (encoding == "base64")
             {
-                int lenData = width * height * 4;
-                byte[] data = new byte[lenData];
-
                 // get the data out as a base64 string
                 string text = childReader.ReadElementContentAsString().Trim();
-                // The buffer allocated above is replaced by the decoded bytes, so width and height
-                // have no effect on the data read.
-                data = Convert.FromBase64String(text);
+                byte[] data = Convert.FromBase64String(text);
 
                 Stream input;
                 Stream rawInput = new MemoryStream(data, true);

@@ -198,10 +198,8 @@ namespace FensaLio
                                         Type = MapType.Orthogonal;
                                     else
                                         Type = MapType.IsometricDiamond;
-                                    int tileWidth = int.Parse(reader.GetAttribute("tilewidth"));
-                                    int tileHeight = int.Parse(reader.GetAttribute("tileheight"));
-                                    TileWidth = tileWidth;
-                                    TileHeight= tileHeight;
+                                    TileWidth = int.Parse(reader.GetAttribute("tilewidth"));
+                                    TileHeight = int.Parse(reader.GetAttribute("tileheight"));
                                     Width = int.Parse(reader.GetAttribute("width"));
                                     Height = int.Parse(reader.GetAttribute("height"));
                                     CreateTileInfo(Width, Height);
@@ -334,11 +332,11 @@ namespace FensaLio
             int pixelX = int.Parse(xmlReader.GetAttribute("x"));
             int pixelY = int.Parse(xmlReader.GetAttribute("y"));
             int width;
-            bool hasWidth = int.TryParse(xmlReader.GetAttribute("width"), out width);
+            int.TryParse(xmlReader.GetAttribute("width"), out width);
             width /= tileWidth;
 
             int height;
-            bool hasHeight = int.TryParse(xmlReader.GetAttribute("height"), out height);
+            int.TryParse(xmlReader.GetAttribute("height"), out height);
             height /= tileHeight;
 
             int tileX = pixelX / tileWidth;
@@ -383,7 +381,7 @@ namespace FensaLio
                         int index = binaryReader.ReadInt32();
                         TileInfo info = GetTileInfo(x, y);
                         if (info != null)
-                            info.Collision = index == 0 ? true : false;
+                            info.Collision = index == 0;
                     }
                 }
             }
@@ -531,15 +529,11 @@ namespace FensaLio
         }
         public virtual void Draw(SpriteBatch spriteBatch)
         {
-            // count is incremented but never read.
-            int count = 0;
             foreach (TileLayer layer in m_tileLayers)
             {
                 layer.Draw(spriteBatch, DrawOffset);
                 if (layer.DrawEntitiesAfter)
                     layer.DrawEntities(spriteBatch, DrawOffset, m_tileInfo);
-
-                count++;
             }
         }
         public void GenericTileEvent(TileInfo sender, System.EventArgs TileEventArgs)

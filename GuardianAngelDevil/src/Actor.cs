@@ -209,7 +209,7 @@ namespace GuardianAngelDevil
                 m_weaponAttackEmitter.AngleVariance = 0;
                 // Four pi radians per second over a 0.25 second life is half a turn, a single
                 // swing.
-                m_weaponAttackEmitter.AngularVelocityAverage = 4 * (float)Math.PI;
+                m_weaponAttackEmitter.AngularVelocityAverage = 4 * MathHelper.Pi;
                 m_weaponAttackEmitter.AngularVelocityVariance = 0;
                 m_weaponAttackEmitter.SizeVariance = 0;
                 m_weaponAttackEmitter.SizeChangeAverage = 0;
@@ -327,9 +327,7 @@ namespace GuardianAngelDevil
             if (damage <= 0)
                 return;
 
-            int hpLeft = m_hp - damage;
-
-            HP = hpLeft;
+            HP = m_hp - damage;
 
             // Needs the hit emitter from CreateEmitters, otherwise this throws.
             m_hitReactionEmitter.Start(0.5f);

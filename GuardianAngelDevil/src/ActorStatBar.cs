@@ -55,8 +55,7 @@ namespace GuardianAngelDevil
                 BaseWindow.RemoveAllChildren();
                 m_curY = 0;
 
-                List<Actor> l = m_actorManager.GetListOfFaction(m_faction);
-                foreach (var actor in l)
+                foreach (var actor in m_actorManager.GetListOfFaction(m_faction))
                 {
                     DoActorAdded(actor);
                 }
@@ -73,7 +72,7 @@ namespace GuardianAngelDevil
         {
             BaseWindow = new GUIControl();
             BaseWindow.Position = new Vector2(xLocation, 0);
-            BaseWindow.Size = new Vector2(width, 48);
+            BaseWindow.Size = new Vector2(width, m_StatHeight);
             m_width = width;
             m_faction = factionWatch;
             m_spriteFont = spriteFont;

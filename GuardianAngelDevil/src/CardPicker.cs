@@ -73,8 +73,7 @@ namespace GuardianAngelDevil
         }
 
         public void AddCard(Card card, int chance) {
-            LotteryItem li = new LotteryItem(card, chance);
-            m_cards.Add(li);
+            m_cards.Add(new LotteryItem(card, chance));
             m_total += chance;
         }
 
@@ -87,10 +86,8 @@ namespace GuardianAngelDevil
             foreach (LotteryItem li in m_cards) {
                 subtotal += li.Chance;
                 if (subtotal >= randomNum) {
-                    Card card = li.Card;
                     // Returns a copy so the template stays in the deck unchanged.
-                    Card resultCard = card.Copy();
-                    return resultCard;
+                    return li.Card.Copy();
                 }
             }
             throw new InvalidOperationException("No cards to pick");
