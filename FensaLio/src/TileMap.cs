@@ -555,26 +555,26 @@ namespace FensaLio
             int i = 1;
             while (true)
             {
-                string tagName = "Tile" + i + "Tag";
-                if (!sender.tag.Data.ContainsKey(tagName))
+                string tagKey = "Tile" + i + "Tag";
+                if (!sender.tag.Data.ContainsKey(tagKey))
                     break;
 
-                string tileName = "Tile" + i + "ChangeTo";
-                string tileLayerName = "Tile" + i + "ChangeLayer";
+                string changeToKey = "Tile" + i + "ChangeTo";
+                string layerKey = "Tile" + i + "ChangeLayer";
                 // TileNChangeTo is read without a check, so it must be present whenever TileNTag
                 // and TileNChangeLayer are. A missing key throws KeyNotFoundException.
-                if (sender.tag.Data.ContainsKey(tagName) && sender.tag.Data.ContainsKey(tileLayerName))
+                if (sender.tag.Data.ContainsKey(tagKey) && sender.tag.Data.ContainsKey(layerKey))
                 {
-                    int tileLayerNum = int.Parse(sender.tag.Data[tileLayerName]);
-                    string newTag = sender.tag.Data[tagName];
-                    string newName = sender.tag.Data[tileName];
-                    anythingChanged |= SetTile(tileLayerNum, newTag, newName);
+                    int tileLayerNum = int.Parse(sender.tag.Data[layerKey]);
+                    string tileTag = sender.tag.Data[tagKey];
+                    string newTileName = sender.tag.Data[changeToKey];
+                    anythingChanged |= SetTile(tileLayerNum, tileTag, newTileName);
 
-                    string collisionName = "Tile" + i + "Collision";
-                    if (sender.tag.Data.ContainsKey(collisionName))
+                    string collisionKey = "Tile" + i + "Collision";
+                    if (sender.tag.Data.ContainsKey(collisionKey))
                     {
-                        bool collision = bool.Parse(sender.tag.Data[collisionName]);
-                        SetCollision(newTag, collision);
+                        bool collision = bool.Parse(sender.tag.Data[collisionKey]);
+                        SetCollision(tileTag, collision);
                     }
                     // if the hover element has lock in its description, remove it.
                     if(sender.tag.Data.ContainsKey("Hover") && sender.tag.Data.ContainsKey("HoverTitle") && sender.tag.Data["HoverTitle"].Contains("Lock"))
